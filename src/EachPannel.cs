@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Common;
-using Common.Device;
 
 namespace AlleLix
 {
@@ -106,6 +104,7 @@ namespace AlleLix
       myGroup.Controls.Add(pvText.myText);
       svText = new TextWrap(new TextBox(), 201 - ofs, 42, 67, 20, new Font("Arial", 13));
       svText.myText.ReadOnly = true;
+      svText.myText.KeyPress += new KeyPressEventHandler(TextBox_KeyPress);
       myGroup.Controls.Add(svText.myText);
 
 
@@ -179,7 +178,8 @@ namespace AlleLix
       pvText.myText.ForeColor = fc;
       pvText.myText.BackColor = bc;
 
-      svText.myText.ReadOnly = true;
+      // Only Async-Ctrl takes a typed SV, which SET stores and sends.
+      svText.myText.ReadOnly = !myInit.CtrlMode.Equals("Async-Ctrl");
       svText.myText.ForeColor = Color.Black;
       svText.myText.BackColor = Color.White;
     }

@@ -4,8 +4,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Common;
-using Common.Device;
 
 namespace AlleLix
 {

@@ -140,7 +140,7 @@ namespace AlleLix
 
                 // EOT を送っておく（LORRIRIA-1100 プロトコルでは不要）
                 // エラー処理：contolledからこのモジュールへ導入
-                if (!SettingComm_Form.Is_Alrelia(myInit.Protocol))
+                if (!SettingComm_Form.Is_Toho(myInit.Protocol))
                 { 
                      if (Send_EOT() != ER.ER_OK)
                       {

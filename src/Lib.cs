@@ -59,6 +59,21 @@ namespace AlleLix {
             Lab.TextAlign = ContentAlignment.MiddleLeft;
         }
     }
+    class TextWrap
+    {
+        public TextBox myText;
+        /// <summary>
+        /// Takes an existing TextBox, sets its font, position and size, and keeps the reference in
+        /// myText; the box is changed in place.
+        /// </summary>
+        public TextWrap(TextBox myText, int x, int y, int w, int h, Font font)
+        {
+            this.myText = myText;
+            myText.Font = font;
+            myText.Location = new Point(x, y);
+            myText.Size = new Size(w, h);
+        }
+    }
     class Lib
     {
         /// <summary>

@@ -28,7 +28,7 @@ namespace AlleLix
         /// True only for the exact text "LORRIRIA-1100"; the open routine skips the EOT and normal
         /// mode picks two stop bits for it.
         /// </summary>
-        public static bool Is_Alrelia(string ss)
+        public static bool Is_Toho(string ss)
         {
             return (ss.Equals(Protcol[1]));
         }
@@ -132,7 +132,7 @@ namespace AlleLix
             myComb[xx].Items.Add(Protcol[0]);
             myComb[xx].Items.Add(Protcol[1]);
             //************
-            myComb[xx].SelectedIndex = (Is_Alrelia(myInit.Protocol)) ? 1 : 0;
+            myComb[xx].SelectedIndex = (Is_Toho(myInit.Protocol)) ? 1 : 0;
             //************
             if (debag)
             {
@@ -286,7 +286,7 @@ namespace AlleLix
                     // Ｍｙｎｅ形式に限定
                     myInit.DataLength = "8";
                     myInit.Parity = "non";
-                    bool flag = Is_Alrelia(myInit.Protocol);
+                    bool flag = Is_Toho(myInit.Protocol);
                     myInit.StopBit = (flag)? "2" : "1";
                     myInit.bps = "9600";
                     myInit.BCC = "ON";
