@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -49,13 +50,34 @@ namespace AlleLix.Tests
                     if (m.Name != name || p.Length != args.Length) continue;
                     if (p.Where((q, i) => args[i] != null && !q.ParameterType.IsInstanceOfType(args[i])).Any()) continue;
                     try { return m.Invoke(o, args); }
-                    catch (TargetInvocationException e) { throw e.InnerException; }
+                    catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
                 }
             }
             throw new MissingMethodException(o.GetType().Name, name);
         }
 
         public static void Click(Control c) { Call(c, "OnClick", EventArgs.Empty); }
+
+        /// <summary>Runs open, answers the message box it shows with r, and returns the box's text.</summary>
+        public static string Answer(DialogResult r, Action open)
+        {
+            string text = null;
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (f.GetType().Name != "MessageBoxForm") continue;
+                    text = Get<string>(f, "msgbox_text");
+                    t.Stop();
+                    f.DialogResult = r;
+                }
+            };
+            t.Start();
+            open();
+            t.Dispose();
+            return text;
+        }
     }
 
     /// <summary>
@@ -192,17 +214,13 @@ namespace AlleLix.Tests
         public readonly Pty Line = new Pty();
         public readonly Chambers Far = new Chambers();
 
-        public App(params string[] mainForm) : this(mainForm, new string[0]) { }
-
-        /// <summary>mainForm: lines under [MainForm]; commForm: lines under [CommForm].</summary>
-        public App(string[] mainForm, string[] commForm)
+        /// <summary>lines: the INI the user left, e.g. "[MainForm]", "Control=true"; the port is added.</summary>
+        public App(params string[] lines)
         {
             File.Delete(Ini);
-            List<string> ini = new List<string> { "[MainForm]" };
-            ini.AddRange(mainForm);
+            List<string> ini = new List<string>(lines);
             ini.Add("[CommForm]");
             ini.Add("Port=" + Line.Slave);
-            ini.AddRange(commForm);
             ini.Add("");
             File.WriteAllText(Ini, string.Join(Environment.NewLine, ini));
             Form = new MainForm();
@@ -216,6 +234,7 @@ namespace AlleLix.Tests
         public ButtonWrap Btn(int ww, int hh) { return Priv.Get<ButtonWrap[,]>(Form, "myBtns")[ww, hh]; }
         public string Status { get { return Priv.Get<TextBox>(Form, "StatInfoTb").Text; } }
         public MainForm.St State { get { return Priv.Get<MainForm.St>(Form, "Stat"); } }
+        public OneSecClock Clock { get { return Priv.Get<OneSecClock>(Form, "myOneSec"); } }
         public string ErrMsg { get { return Priv.Get<Label>(SCI.ErrMsgBox, "Message").Text; } }
         bool Toho { get { return SettingComm_Form.Is_Toho(Init.Protocol); } }
 
@@ -244,8 +263,27 @@ namespace AlleLix.Tests
             Assert.Equal(MainForm.St.Connected, State);
         }
 
+        /// <summary>One wall-clock second of the one-second clock.</summary>
+        public void Second()
+        {
+            Priv.Set(Clock, "mySecond", -1);
+            Priv.Call(Clock, "Timer_Tick", null, EventArgs.Empty);
+        }
+
+        /// <summary>通信遮断; the port is closed on a pool thread, so this waits for it.</summary>
+        public void Disconnect()
+        {
+            Priv.Click(Btn(0, 1));
+            for (int i = 0; i < 200 && SCI.myPort.IsOpen; i++) Thread.Sleep(10);
+        }
+
+        /// <summary>Every window goes, so no form of this test is left to the next.</summary>
         public void Dispose()
         {
+            // The history file stays open until the program exits; the next test opens it again.
+            FileManager file = Priv.Get<FileManager>(Form, "myFile");
+            if (Priv.Get<bool>(file, "HisFileOpen")) file.Close_HisFile();
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
             if (!Form.IsDisposed) Form.Dispose();
             Line.Dispose();
         }
