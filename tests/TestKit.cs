@@ -251,9 +251,11 @@ namespace AlleLix.Tests
         {
             byte[] req = Line.Read();
             if (answer && req.Length > 0) Deliver(Toho ? Far.Toho(req) : Far.RKC(req));
-            Priv.Call(Form, "CmdCycTimerTick", null, EventArgs.Empty);
+            Tick();
             return req;
         }
+
+        public void Tick() { Priv.Call(Form, "CmdCycTimerTick", null, EventArgs.Empty); }
 
         /// <summary>通信接続, then cycles until every channel has been checked and polling runs.</summary>
         public void Connect()
