@@ -371,6 +371,7 @@ namespace AlleLix.Tests
                 EachPannel p = app.Pannel.eachPanel[0];
                 Action tick = () => Priv.Call(app.Form, "CtrlPanel_StepTimerTick", p.StepTimer, EventArgs.Empty);
                 Assert.Equal(30.0f, app.Cmd.Get_sdSV(0));
+                Assert.True(p.stepBtn.Get_Ena() && !p.setBtn.Get_Ena());    // a program channel keeps 2STEP
                 tick();
                 Assert.Equal("S1-00:00:59", Priv.Get<TextWrap>(p, "cntText").myText.Text);
                 for (int i = 1; i < 60; i++) tick();
