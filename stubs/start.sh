@@ -34,4 +34,7 @@ mono "$here/bin/Controllers.exe" "$far" "$protocol" "$bcc" &
 pids+=($!)
 
 cd "$out"
+# MONO_IOMAP maps the program's backslash paths for opening files but not for File.Exists, so
+# Doc\x and Graph\x also stand as links of that literal name.
+for f in Doc/* Graph/*; do ln -sfn "$f" "${f/\//\\}"; done
 LD_PRELOAD="$here/bin/hostshim.so" MONO_IOMAP=all mono "$here/bin/SerialEventLauncher.exe" "$out/AlleLix.exe"
