@@ -35,8 +35,7 @@ namespace AlleLix.Tests
         [Fact]
         public void Job02_Comm_settings_store_port_protocol_and_debug_values_and_give_the_buttons_back()
         {
-            string link = "/dev/ttyS77";
-            File.Delete(link);
+            string link = "/dev/ttyS77";     // SerialPort.GetPortNames lists /dev/ttyS*
             using (App app = new App("[MainForm]", "Debag=true"))
             {
                 File.Delete(link);
