@@ -134,7 +134,7 @@ namespace AlleLix.Tests
     class Chambers
     {
         public readonly Dictionary<string, int[]> State = new Dictionary<string, int[]>();  // run, SV, PV (tenths)
-        public int Digits = 1;
+        const int Digits = 1;               // decimal places of every controller
 
         public Chambers()
         {
