@@ -541,16 +541,16 @@ namespace AlleLix
             else if (cmd.Equals("WSV1"))
             {
                 int degit = rdDgt[id];
+                float gain = Command.Get_Degit(degit);
                 // With no decimal-places reading yet, -9999 is sent in place of a value. Otherwise
                 // the set value is scaled and rounded: 25.3 at 1 digit gives 25.3 * 10 + 0.5 =
-                // 253.5, which becomes 253.
-                if (degit <= 0)
+                // 253.5, which becomes 253; at 0 digits the gain is 1.
+                if (gain <= 0)
                 {
                     val = -9999;
                 }
                 else
                 {
-                    float gain = Command.Get_Degit(degit);
                     val = (int)(sdSV[id] * gain + 0.5f);
                 }
             }
@@ -858,15 +858,13 @@ namespace AlleLix
                 }
                 if (RcvBuffLen == 0)
                 {
-                    // This test looks at the first byte of the chunk, not the current one, so
-                    // later bytes in the same chunk never start a frame here.
-                    if(rdBuff[0] == Command.ACK || rdBuff[0] == Command.NAK || rdBuff[0] == Command.EOT)
+                    if(rdBuff[i] == Command.ACK || rdBuff[i] == Command.NAK || rdBuff[i] == Command.EOT)
                     {
-                        RcvBuff[0] = rdBuff[0];
+                        RcvBuff[0] = rdBuff[i];
                         RcvBuffLen = 1;
                         return true;
                     }
-                    else if(rdBuff[0] == Command.STX)
+                    else if(rdBuff[i] == Command.STX)
                     {
                         RcvBuff[0] = Command.STX;
                         RcvBuffLen = 1;

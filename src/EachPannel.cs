@@ -414,7 +414,7 @@ namespace AlleLix
         // The loop count shown is 1-based.
         myStepCtrl.Show_Loop(loop+1);
         string scollect = myInit.SVs[ch,stp];
-        myStepCtrl.Show_Counter(scollect);
+        myStepCtrl.Show_Counter(tmset);
 
 
 

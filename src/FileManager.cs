@@ -300,7 +300,10 @@ namespace AlleLix
 
     public void Close_HisFile()
     {
-      HisWriter.Close();
+      if (HisFileOpen)
+      {
+        HisWriter.Close();
+      }
       HisFileOpen = false;
     }
 
@@ -407,8 +410,8 @@ namespace AlleLix
             for (int i = 0; i < cnt; i++)
             {
               int rm = 5 - i;
-              ss += "PV:" + rm.ToString() + "(℃),";
-              ss += "SV:" + rm.ToString() + "(℃),";
+              ss += "PV-" + rm.ToString() + "(℃),";
+              ss += "SV-" + rm.ToString() + "(℃),";
             }
             ss += Environment.NewLine;
 
@@ -420,7 +423,7 @@ namespace AlleLix
             {
               Encoding enc = Encoding.GetEncoding("Shift_JIS");
               LogWriter = new StreamWriter(myInit.RecFile, true, enc);
-              LogWriter.WriteLine(ss);
+              LogWriter.Write(ss);
               LogFileOpen = true;
             }
             catch (Exception e)
@@ -513,9 +516,11 @@ namespace AlleLix
 
         sw.Close();
       }
-      catch (Exception)
+      catch (Exception e)
       {
-
+        MessageBox.Show(e.Message, "エラー",
+           MessageBoxButtons.OK,
+           MessageBoxIcon.Error);
       }
 
 

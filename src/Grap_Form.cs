@@ -99,8 +99,8 @@ namespace AlleLix
 
 			Xscal = Lib.Get_Val(myInit.TimeDiv, 10);
 			Xofs = 0;
-			Ymax = Lib.Get_Val(myInit.Ymax, 80);
-			Ymin = Lib.Get_Val(myInit.Ymin, 0);
+			Ymax = Lib.Get_MinMaxVal(Lib.Get_Val(myInit.Ymax, 80), 10, 100);
+			Ymin = Lib.Get_MinMaxVal(Lib.Get_Val(myInit.Ymin, 0), 0, 10);
 			// Plot area size leaves room for the scales and buttons. These are recomputed on every
 			// resize, and the Set_ methods reposition the child panels from them.
 			Xlen = this.Width - 120;
@@ -366,14 +366,14 @@ namespace AlleLix
 		{
 			// Fewer than two samples never trigger a scroll.
 			if (cnt < 2) { return false; }
-			int lmax = (12 + Xofs) * Xscal;
+			int lmax = (12 + Xofs) * Xscal * 60;
 			if ((cnt - 1) >= lmax) { return true; }
 			return false;
 		}
 		public bool Is_TimeUnderScal(int cnt)
 		{
 			if (cnt < 2) { return false; }
-			int lmin = Xofs * Xscal;
+			int lmin = Xofs * Xscal * 60;
 			if ((cnt - 1) <= lmin) { return true; }
 			return false;
 		}
@@ -499,6 +499,8 @@ namespace AlleLix
 			// tested in Mouse_Up.
 			g.FillRectangle(Brushes.Blue, 20, 31, 10, 19);
 			g.FillRectangle(Brushes.Blue, Xlen + 12, 31, 10, 19);
+			p.Dispose();
+			font.Dispose();
 		}
 		private void Update_myTemp(object sender, PaintEventArgs e)
 		{
@@ -529,6 +531,8 @@ namespace AlleLix
 				j++;
 				cnt--;
 			}
+			p.Dispose();
+			font.Dispose();
 		}
 		private void Update_myAxis(object sender, PaintEventArgs e)
 		{
@@ -560,6 +564,7 @@ namespace AlleLix
 					Draw_Line(ch, g);
 				}
 			}
+			p.Dispose();
 		}
 		/// <summary>
 		/// Draws one channel as polylines. Values at or below -999.9 are gaps that split the line.
@@ -612,7 +617,10 @@ namespace AlleLix
 				if (cntl >= 2)
 				{
 					PointF[] vvv = vpf.ToArray();
-					g.DrawLines(new Pen(Draw.LineColor[ch, 0], 2), vvv);  // Nomal Color
+					using (Pen pen = new Pen(Draw.LineColor[ch, 0], 2))
+					{
+						g.DrawLines(pen, vvv);  // Nomal Color
+					}
 				}
 				cntl = 0;
 				vpf.Clear();
@@ -641,7 +649,9 @@ namespace AlleLix
 			int[] TimSpan = new int[2];
 			TimSpan[0] = (int)(TimeTh[0] * 60.0f);
 			TimSpan[1] = (int)(TimeTh[1] * 60.0f);
-			if (cnt1 >= TimSpan[0] && cnt2 < TimSpan[0])
+			// When the newest sample lies before the left edge of the window, the view goes back one
+			// division.
+			if (cnt2 < TimSpan[0])
 			{
 				Xofs--;
 				if (Xofs < 0) { Xofs = 0; }

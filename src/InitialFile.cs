@@ -447,12 +447,16 @@ namespace AlleLix
 
 			sw.WriteLine(ss_VrtComm);
 			// The vertical comm form position is written only when CommDebag is "true"; otherwise
-			// the header stands empty and a later Xpos or Ypos will be found when the file is read
-			// again.
+			// its keys stand empty, so the form takes its own default position when read again.
 			if (CommDebag.Equals("true"))
 			{
 				sw.WriteLine(ss_Xpos + VrtCommForm_Xpos);
 				sw.WriteLine(ss_Ypos + VrtCommForm_Ypos);
+			}
+			else
+			{
+				sw.WriteLine(ss_Xpos);
+				sw.WriteLine(ss_Ypos);
 			}
 			sw.WriteLine(ss_HistoryForm);
 			sw.WriteLine(ss_WW + HistoryForm_WW);

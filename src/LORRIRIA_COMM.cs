@@ -149,7 +149,6 @@ namespace AlleLix
 
                 }
                 Thread.Sleep(20);   // 20ms
-                err = ER.ER_OK;
             }
             // open　where 2..3 fail
             catch (System.Exception ex)
@@ -169,10 +168,12 @@ namespace AlleLix
                 return;
             }
             // With a PortCloser present the close runs on a pool thread, so this returns before
-            // the port is really closed.
+            // the port is really closed; the next Port_Open takes a new port.
             if (closer != null)
             {
                 closer.Close(myPort);
+                myPort = new SerialPort();
+                myPort.DataReceived += SerialPort_DataReceived;
                 myLab[2, 1].Lab.Text = "Port Close";
                 return;
             }

@@ -85,6 +85,15 @@ namespace AlleLix.Tests
                 Assert.Equal("【Disconnect】", app.Status);
                 Assert.Equal(MainForm.St.Noconnect, app.State);
                 Assert.Equal("", app.Pannel.eachPanel[0].Get_PV().Trim());
+
+                app.Connect();
+                for (int i = 0; i < 10; i++)                    // closed and opened again at once; the close runs on a pool thread
+                {
+                    app.SCI.Port_Close();
+                    app.SCI.Port_Open(app.Init);
+                    app.Cycle();
+                    Assert.True(app.SCI.myPort.IsOpen);
+                }
             }
         }
 

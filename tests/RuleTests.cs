@@ -79,6 +79,10 @@ namespace AlleLix.Tests
                 Assert.Equal(A("\u000205WSV100253\u0003\u0053"), l.Write(0, 4));
                 l.Cmd.Set_sdRun(0, 1);
                 Assert.Equal(A("\u000205BPRM00001\u0003"), l.Write(0, 3).Take(13).ToArray());
+                l.Poll(1, 0);
+                l.Receive(Chambers.Toho_Reply("04", Command.ACK, " DP", "00000"));   // integer scale
+                l.Cmd.Set_sdSV(1, 25f);
+                Assert.Equal(A("\u000204WSV100025\u0003"), l.Write(1, 4).Take(13).ToArray());
                 l.Init.BCC = "OFF";
                 Assert.Equal(A("\u000201RPV1\u0003"), l.Poll(4, 1));
                 l.Init.Addrs[2] = "12";
@@ -172,6 +176,7 @@ namespace AlleLix.Tests
                 bad[bad.Length - 1] ^= 1;
                 Assert.False(l.Receive(bad));
                 Assert.True(l.Receive(pv.Take(5).ToArray(), pv.Skip(5).ToArray()));
+                Assert.True(l.Receive(A("#").Concat(pv).ToArray()));     // a stray byte before STX
                 Assert.Equal("HHHHH", l.Pannel.eachPanel[0].Get_PV());
                 Assert.True(l.Receive(new[] { Command.ACK }));
                 l.Poll(0, 0);
@@ -424,7 +429,7 @@ namespace AlleLix.Tests
             Assert.Equal(new[] { "t1", "t3", "t5" }, first.Skip(1).Select(r => r.Split(',')[0]).ToArray());
             Assert.Equal("t1,20.0,25.0,21.0,25.0,22.0,25.0,23.0,25.0,24.0,25.0,", first[1]);
             string[] next = File.ReadAllLines("logtest_(1).csv", Encoding.GetEncoding("Shift_JIS"));
-            Assert.StartsWith("Date Time,PV:5(℃),SV:5(℃)", next[0]);
+            Assert.StartsWith("Date Time,PV-5(℃),SV-5(℃)", next[0]);
             Assert.StartsWith("t7,", next.Last());
         }
 

@@ -272,11 +272,10 @@ namespace AlleLix.Tests
             Priv.Call(Clock, "Timer_Tick", null, EventArgs.Empty);
         }
 
-        /// <summary>通信遮断; the port is closed on a pool thread, so this waits for it.</summary>
+        /// <summary>通信遮断; the port is closed on a pool thread and the next connect opens a new one.</summary>
         public void Disconnect()
         {
             Priv.Click(Btn(0, 1));
-            for (int i = 0; i < 200 && SCI.myPort.IsOpen; i++) Thread.Sleep(10);
         }
 
         /// <summary>Every window goes, so no form of this test is left to the next.</summary>
