@@ -1,4 +1,3 @@
-using static AlleLix.MainForm;
 using System;
 
 namespace AlleLix
