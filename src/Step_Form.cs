@@ -76,7 +76,7 @@ namespace AlleLix
             // The up-down range is 0..999; 0 repeats the two steps without end.
             numLoopCnt = new NumUpDown(ch);
             LoopCnt = Lib.Get_MinMaxVal(Lib.Get_Val(myInit.LoopCnt[ch], 0), 0, 999);
-            new NuumericUpDownWrap(numLoopCnt, 60, 109, 70, 25, 999, 0, LoopCnt);
+            new NumericUpDownWrap(numLoopCnt, 60, 109, 70, 25, 999, 0, LoopCnt);
             Controls.Add(numLoopCnt);
 
             myLoop = new LabelWrap(new Label(), 140, 112, 60, 20, "", new Font("Arial", 11)).Lab;

@@ -13,7 +13,7 @@ namespace AlleLix
         InitialFile myInit;
         public DataGridView myView;
         public new Button Update;
-        NuumericUpDownWrap[] myNum = new NuumericUpDownWrap[5];
+        NumericUpDownWrap[] myNum = new NumericUpDownWrap[5];
         Label myInfo;
 
         public SyncStep_Form(InitialFile myInit)
@@ -63,7 +63,7 @@ namespace AlleLix
             for (int i = 0; i < myNum.Length; i++)
             {
                 int v = Lib.Get_MinMaxVal(Lib.Get_Val(val[i], 0), 0, max[i]);
-                myNum[i] = new NuumericUpDownWrap(new NumericUpDown(), 120 + (i % 2) * 80, 162 + (i / 2) * 32, 70, 25, max[i], 0, v);
+                myNum[i] = new NumericUpDownWrap(new NumericUpDown(), 120 + (i % 2) * 80, 162 + (i / 2) * 32, 70, 25, max[i], 0, v);
                 myNum[i].myNumUpDown.ValueChanged += new EventHandler(NumUpDown_ValueChanged);
                 Controls.Add(myNum[i].myNumUpDown);
             }

@@ -346,7 +346,7 @@ namespace AlleLix.Tests
                 SyncStep_Form f = l.Pannel.SyncCtrl;
                 f.myView.Rows[1].Cells[3].Value = "22.2";           // live PV
                 Assert.False(f.Update.Enabled);
-                NuumericUpDownWrap[] num = Priv.Get<NuumericUpDownWrap[]>(f, "myNum");
+                NumericUpDownWrap[] num = Priv.Get<NumericUpDownWrap[]>(f, "myNum");
                 num[3].myNumUpDown.Value = 30;
                 Assert.True(f.Update.Enabled);
                 f.myView.Rows[4].Cells[2].Value = "18.5";

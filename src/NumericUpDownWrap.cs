@@ -7,10 +7,10 @@ namespace AlleLix
     /// Applies position, size, font and range to a caller-supplied NumericUpDown and keeps a
     /// reference to it.
     /// </summary>
-    class NuumericUpDownWrap
+    class NumericUpDownWrap
     {
         public NumericUpDown myNumUpDown;
-        public NuumericUpDownWrap(NumericUpDown myNumUpDown, int xx, int yy, int ww, int hh, int max,int min, int val)
+        public NumericUpDownWrap(NumericUpDown myNumUpDown, int xx, int yy, int ww, int hh, int max,int min, int val)
         {
             this.myNumUpDown = myNumUpDown;
             myNumUpDown.Location = new Point(xx, yy);
