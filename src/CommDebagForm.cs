@@ -18,7 +18,7 @@ namespace AlleLix
         Button BtnSend;
         TextBox[] mySendText = new TextBox[16];
         TextBox[] myRecvText = new TextBox[16];
-        TextBox[] myRecvAScii = new TextBox[16];
+        TextBox[] myRecvAscii = new TextBox[16];
         RichTextBox richText = new RichTextBox();
 
         Button[] Btn = new Button[3];
@@ -115,11 +115,11 @@ namespace AlleLix
                 myRecvText[i].Size = new Size(80, 25);
                 this.Controls.Add(myRecvText[i]);
 
-                myRecvAScii[i] = new TextBox();
-                myRecvAScii[i].Location = new Point(380,20+ i*30);
-                myRecvAScii[i].Font = new Font("Arial", 12F);
-                myRecvAScii[i].Size = new Size(80, 25);
-                this.Controls.Add(myRecvAScii[i]);
+                myRecvAscii[i] = new TextBox();
+                myRecvAscii[i].Location = new Point(380,20+ i*30);
+                myRecvAscii[i].Font = new Font("Arial", 12F);
+                myRecvAscii[i].Size = new Size(80, 25);
+                this.Controls.Add(myRecvAscii[i]);
 
             }
 
@@ -323,7 +323,7 @@ namespace AlleLix
             {
                 Rd[i] = buff[i];
                 myRecvText[i].Text = "0x" + Rd[i].ToString("x2");
-                myRecvAScii[i].Text = Get_Ascii(Rd[i]);
+                myRecvAscii[i].Text = Get_Ascii(Rd[i]);
             }
         }
 
@@ -350,7 +350,7 @@ namespace AlleLix
             for (int i = 0; i < myRecvText.Length; i++)
             {
                 myRecvText[i].Text = " ";
-                myRecvAScii[i].Text = " ";
+                myRecvAscii[i].Text = " ";
             }
         }
 

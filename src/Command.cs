@@ -936,22 +936,22 @@ namespace AlleLix
         public bool Check_RcvData(bool toho   , 
                                   EachPannel[] pnl    , 
                                   TextBox   [] tb     , 
-                                  int       [] CnnctCnt,
+                                  int       [] ConnectCnt,
                                   FileManager myFile    )
         {
             if (toho)
             {
-                return Check_RcvData_TOHO(pnl, tb, CnnctCnt, myFile);
+                return Check_RcvData_TOHO(pnl, tb, ConnectCnt, myFile);
             }
             else 
             {
-                return Check_RcvData_RKC(pnl, tb, CnnctCnt, myFile);
+                return Check_RcvData_RKC(pnl, tb, ConnectCnt, myFile);
             }
         }
 
         public bool Check_RcvData_TOHO(EachPannel[] pnl, 
                                        TextBox   [] tb, 
-                                       int       [] CnnctCnt,
+                                       int       [] ConnectCnt,
                                        FileManager myFile   )
         {
             // ---------------------------------------------------
@@ -1017,7 +1017,7 @@ namespace AlleLix
             // ---------------------------------------------------
             else if (sss.Equals(Command.CdTHO[1].Substring(1, 3)))
             {
-                Check_Toho_PV(ss, ch, val, CnnctCnt, pnl);
+                Check_Toho_PV(ss, ch, val, ConnectCnt, pnl);
                 return true;
             }
             // ---------------------------------------------------
@@ -1084,12 +1084,12 @@ namespace AlleLix
         private void Check_Toho_PV(string ss, 
                                    int    ch, 
                                    int    val, 
-                                   int[]  CnnctCnt, 
+                                   int[]  ConnectCnt, 
                                    EachPannel [] pnl)
         {
             // The first PV reply on each channel is only counted and is not shown. Later replies
             // are displayed.
-            if (CnnctCnt[ch] > 0)
+            if (ConnectCnt[ch] > 0)
             {
                 // -------------------------------------------- PV
                 if (val <= -9999)
@@ -1132,7 +1132,7 @@ namespace AlleLix
             }
             else
             {
-                CnnctCnt[ch] += 1;
+                ConnectCnt[ch] += 1;
             }
         }
 
@@ -1184,7 +1184,7 @@ namespace AlleLix
 
         public bool Check_RcvData_RKC(EachPannel[] pnl, 
                                       TextBox   [] tb, 
-                                      int       [] CnnctCnt,
+                                      int       [] ConnectCnt,
                                       FileManager   myFile)
         {
             // ---------------------------------------------------
@@ -1241,7 +1241,7 @@ namespace AlleLix
             // ---------------------------------------------------
             else if (cmd.Equals(Command.CdRKC[1].Substring(1, 2)))
             {
-                Check_RKC_PV(ch, ssRd, CnnctCnt, pnl);
+                Check_RKC_PV(ch, ssRd, ConnectCnt, pnl);
                 return true;
             }
             // ---------------------------------------------------
@@ -1299,13 +1299,13 @@ namespace AlleLix
 
         private void Check_RKC_PV(int           ch,
                                   string        ssRd, 
-                                  int[]         CnnctCnt,
+                                  int[]         ConnectCnt,
                                   EachPannel [] pnl      )
         {
             // ---------------------------------------------------
-            if(CnnctCnt[ch] <= 0)
+            if(ConnectCnt[ch] <= 0)
             {
-                CnnctCnt[ch] += 1;
+                ConnectCnt[ch] += 1;
                 return;
             }
             // ---------------------------------------------------

@@ -32,7 +32,7 @@ namespace AlleLix
                 AsyncCtrl[i].FormClosing += new FormClosingEventHandler(AsyncCtrlForm_Closing);
                 AsyncCtrl[i].myView.CellValueChanged += new DataGridViewCellEventHandler(AsyncCtrlForm_GridViewValueChanged);
                 AsyncCtrl[i].VisibleChanged += new EventHandler(AsyncCtrlForm_VisibleChange);
-                AsyncCtrl[i].numLoopCnt.ValueChanged += new EventHandler(LoopCnt_ValueChaned);
+                AsyncCtrl[i].numLoopCnt.ValueChanged += new EventHandler(LoopCnt_ValueChanged);
 
                 eachPanel[i] = new EachPannel(i,myInit, myTPC[i],AsyncCtrl[i]);
             }
@@ -75,14 +75,14 @@ namespace AlleLix
             eachPanel[ch].stepBtn.Set_Ena(!AsyncCtrl[ch].Visible);
             
         }
-        private void LoopCnt_ValueChaned(object sender, EventArgs e)
+        private void LoopCnt_ValueChanged(object sender, EventArgs e)
         {
             Step_Form.NumUpDown f = (Step_Form.NumUpDown)sender;
             int ch = f.Get_Ch();
 
-            AsyncCtrl[ch].UpDate_LoopCnt();
+            AsyncCtrl[ch].Update_LoopCnt();
 
-            int cnt = AsyncCtrl[ch].Get_loopCnt();
+            int cnt = AsyncCtrl[ch].Get_LoopCnt();
             // The loop count is stored back as text in the shared settings.
             myInit.LoopCnt[ch] = cnt.ToString();
         }
@@ -171,7 +171,7 @@ namespace AlleLix
         }
 
         //
-        //  Start Commmmad
+        //  Start Command
         //
         public void Start_AsyncControl(Command myCommand)
         {
@@ -213,11 +213,11 @@ namespace AlleLix
         }
 
         //
-        //------------------- Start Commmmad End -----------------------------
+        //------------------- Start Command End -----------------------------
         //
 
         //
-        //  Stop Commmmad
+        //  Stop Command
         //
         public void Stop_AsyncControl(Command myCommand)
         {
@@ -290,7 +290,7 @@ namespace AlleLix
             AsyncCtrl[ch].Hide();
         }
         //
-        //-----------------------------  Stop Commmad End -------------------
+        //-----------------------------  Stop Command End -------------------
         //
 
         //

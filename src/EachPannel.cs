@@ -358,7 +358,7 @@ namespace AlleLix
       float pv = myCommand.Get_rdPV( ch );
       float sv = myCommand.Get_sdSV( ch );
 
-      int sec = myTPC.Cyclic_AsyncPrpgram(ch, pv, sv);
+      int sec = myTPC.Cyclic_AsyncProgram(ch, pv, sv);
 
 
       string ss = myTPC.Get_Step() == 1 ? "S1-" : "S2-";
@@ -413,13 +413,13 @@ namespace AlleLix
         int loop = myTPC.Get_Loop();
         // The loop count shown is 1-based.
         myStepCtrl.Show_Loop(loop+1);
-        string scollect = myInit.SVs[ch,stp];
+        string stepSV = myInit.SVs[ch,stp];
         myStepCtrl.Show_Counter(tmset);
 
 
 
-        Set_SV(scollect);
-        sv = Lib.Get_Val(scollect, -999.9f);
+        Set_SV(stepSV);
+        sv = Lib.Get_Val(stepSV, -999.9f);
         myCommand.Set_sdSV(ch, sv );
       }
     }
@@ -554,7 +554,7 @@ namespace AlleLix
       Blink_Set(blinkCnt++);
 
       float sv = myCommand.Get_rdSV(ch);
-      int sec = myTPC.Cyclic_Nornal(sv);
+      int sec = myTPC.Cyclic_Normal(sv);
       string ss = Lib.Sec_to_hhmmss(sec);
       cntText.myText.Text = ss;
     }

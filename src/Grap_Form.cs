@@ -123,7 +123,7 @@ namespace AlleLix
 			// Minimum..Maximum would throw.
 			int vt = Lib.Get_MinMaxVal(Lib.Get_Val(myInit.Ymax, 100), 10, 100);
 			YmaxUpDown.Value = Lib.Get_Val(vt.ToString(), vt);
-			YmaxUpDown.ValueChanged += new EventHandler(NumUpDown_ValueChaned);
+			YmaxUpDown.ValueChanged += new EventHandler(NumUpDown_ValueChanged);
 			YmaxUpDown.Paint += new PaintEventHandler(Update_YmaxComb);
 			myPanel.Controls.Add(YmaxUpDown);
 			// Y Min Comb Box
@@ -138,7 +138,7 @@ namespace AlleLix
 			// Ymin is clamped only to 0..10 at start, although the up-down allows up to 80.
 			vt = Lib.Get_MinMaxVal(Lib.Get_Val(myInit.Ymin, 0), 0, 10);
 			YminUpDown.Value = vt;
-			YminUpDown.ValueChanged += new EventHandler(NumUpDown_ValueChaned);
+			YminUpDown.ValueChanged += new EventHandler(NumUpDown_ValueChanged);
 			YminUpDown.Paint += new PaintEventHandler(Update_YminComb);
 			myPanel.Controls.Add(YminUpDown);
 			// Xscal Comb Box
@@ -213,7 +213,7 @@ namespace AlleLix
 		}
 
 		//------------------------------------------
-		private void NumUpDown_ValueChaned(object sender, EventArgs e)
+		private void NumUpDown_ValueChanged(object sender, EventArgs e)
 		{
 			this.ActiveControl = dmyLab;
 			if (sender.Equals(YmaxUpDown))

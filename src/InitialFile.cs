@@ -48,8 +48,8 @@ namespace AlleLix
 		public string SyncStepForm_Xpos ;
 		public string SyncStepForm_Ypos ;
 
-		public string[] StepForm_Xops ;
-		public string[] StepForm_Yops ;
+		public string[] StepForm_Xpos ;
+		public string[] StepForm_Ypos ;
 
 		public string[] Addrs;
 		public string[] Modes;
@@ -227,8 +227,8 @@ namespace AlleLix
 			SyncStepForm_Xpos="100";
 			SyncStepForm_Ypos="100";
 
-			StepForm_Xops = new string[] { "400", "400", "400", "400", "400" };
-			StepForm_Yops = new string[] { " 50", "200", "350", "500", "650" };
+			StepForm_Xpos = new string[] { "400", "400", "400", "400", "400" };
+			StepForm_Ypos = new string[] { " 50", "200", "350", "500", "650" };
 
 			Addrs = new string[] { "5", "4", "3", "2", "1" };
 			Modes = new string[] { "NORMAL", "NORMAL", "NORMAL", "NORMAL", "NORMAL" };
@@ -250,8 +250,8 @@ namespace AlleLix
 			CtrlMode = CtrlModeName[(int)  CtrlModeNum.Monitor];
 
 			Port = "COM1";
-			// Depends on SettingComm_Form.Protcol having at least two entries.
-			Protocol = SettingComm_Form.Protcol[1];
+			// Depends on SettingComm_Form.Protocol having at least two entries.
+			Protocol = SettingComm_Form.Protocol[1];
 			SamplingPeriod = (200).ToString();	// サンプリング周期(ms)
 			DataLength = "8";
 			Parity = "non";
@@ -324,8 +324,8 @@ namespace AlleLix
 					SVn[i] = Get_param(strAll, ss_MainForm, ss_SVn[i], SVn[i]);
 					// Each channel has its own section, [StepForm1] to [StepForm5], indexed in
 					// step with Addrs; all these arrays need five entries.
-					StepForm_Xops[i] = Get_param(strAll, ss_StepForm[i], ss_Xpos, StepForm_Xops[i]);
-					StepForm_Yops[i] = Get_param(strAll, ss_StepForm[i], ss_Ypos, StepForm_Yops[i]);
+					StepForm_Xpos[i] = Get_param(strAll, ss_StepForm[i], ss_Xpos, StepForm_Xpos[i]);
+					StepForm_Ypos[i] = Get_param(strAll, ss_StepForm[i], ss_Ypos, StepForm_Ypos[i]);
 					for (int j = 0; j < 2; j++)
 					{
 						SVs[i, j] = Get_param(strAll, ss_StepForm[i], ss_SVs[j], SVs[i, j]);
@@ -433,8 +433,8 @@ namespace AlleLix
 			for (int i = 0; i < Addrs.Length; i++)
 			{
 				sw.WriteLine(ss_StepForm[i]);
-				sw.WriteLine(ss_Xpos + StepForm_Xops[i]);
-				sw.WriteLine(ss_Ypos + StepForm_Yops[i]);
+				sw.WriteLine(ss_Xpos + StepForm_Xpos[i]);
+				sw.WriteLine(ss_Ypos + StepForm_Ypos[i]);
 				sw.WriteLine(ss_LoopCnt[i] + LoopCnt[i]);
 				for (int j = 0; j < 2; j++)
 				{

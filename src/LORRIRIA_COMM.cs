@@ -71,7 +71,7 @@ namespace AlleLix
             peke.ForeColor = Color.Red;
             peke.BackColor = Color.White;
             peke.Text = " (X)";
-            peke.Click += new EventHandler(Pake_Click);
+            peke.Click += new EventHandler(Peke_Click);
             this.Controls.Add(peke);
 
             // COMM　初期化 epecially 受信イベントをあげる
@@ -82,7 +82,7 @@ namespace AlleLix
             ErrMsgBox = new CommError_MessageBox();
             ErrMsgBox.TopMost = true;
         }
-        private void Pake_Click(object sender, EventArgs e)
+        private void Peke_Click(object sender, EventArgs e)
         {
             this.Hide();
         }
@@ -293,12 +293,12 @@ namespace AlleLix
                 IAsyncResult ar = this.BeginInvoke(new Delegate_RcvData_to_Text(this.RcvData_to_Val), rcvData);
                 this.EndInvoke(ar);
             }
-            catch (Exception e12)
+            catch (Exception ex)
             {
-                Console.WriteLine(e12.Message);
+                Console.WriteLine(ex.Message);
                 // The failure is reported through Invoke; if that also throws, for example when
                 // the form is already gone, it is only logged.
-                try { this.Invoke(new Delegate_FailRecv(this.RcvFail)); } catch (Exception e13) { Console.WriteLine(e13.ToString()); };
+                try { this.Invoke(new Delegate_FailRecv(this.RcvFail)); } catch (Exception invokeEx) { Console.WriteLine(invokeEx.ToString()); };
                 return;
             }
         }

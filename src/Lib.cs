@@ -303,7 +303,7 @@ namespace AlleLix {
         /// <summary>
         /// Copies the first n characters of msg as bytes; msg and dim must both hold at least n.
         /// </summary>
-        public static int String_to_ByeDim(int n,string msg,byte[] dim)
+        public static int String_to_ByteDim(int n,string msg,byte[] dim)
         {
             for(int i=0;i<n;i++)
             {

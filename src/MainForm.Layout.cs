@@ -68,7 +68,7 @@ namespace AlleLix
             mySCI = new LORRIRIA_Comm(myInit);
 
 
-            mySCI.CommFailEvent += new LORRIRIA_Comm.CommFailEventHandler(CommRcvfFial_Event);
+            mySCI.CommFailEvent += new LORRIRIA_Comm.CommFailEventHandler(CommRcvFail_Event);
             mySCI.CommRecvedEvent += new LORRIRIA_Comm.CommRecvedEventHandler(CommRecved_Event);
             mySCI.FormClosing += new FormClosingEventHandler(SCI_FormClosing);
 
@@ -237,13 +237,13 @@ namespace AlleLix
 
             for (int ch = 0; ch < ChCnt; ch++)
             {
-                CnnectCnt[ch] = 0;
+                ConnectCnt[ch] = 0;
             }
         }
 
         private Timer CmdCycTimer = new Timer();
         private int CmdIntr = 100;
-        private int[] CnnectCnt = new int[ChCnt];
+        private int[] ConnectCnt = new int[ChCnt];
     
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
@@ -278,8 +278,8 @@ namespace AlleLix
             // Positions and step values of every async form are saved, whether it is shown or not.
             for (int ch = 0; ch < ChCnt; ch++)//Asyncが画面が表示されている間に[x]で閉じた場合だけ有効
             {
-                myInit.StepForm_Xops[ch] = myPannel.AsyncCtrl[ch].Location.X.ToString();
-                myInit.StepForm_Yops[ch] = myPannel.AsyncCtrl[ch].Location.Y.ToString();
+                myInit.StepForm_Xpos[ch] = myPannel.AsyncCtrl[ch].Location.X.ToString();
+                myInit.StepForm_Ypos[ch] = myPannel.AsyncCtrl[ch].Location.Y.ToString();
                 myPannel.AsyncCtrl[ch].Update_Value();
             }
 

@@ -247,7 +247,7 @@ namespace AlleLix
                 // reconnecting.
                 for (int i=0;i<ChCnt;i++)
                 {
-                    CnnectCnt[i] = 0;
+                    ConnectCnt[i] = 0;
                 }
                 Stat = St.Connected;
             }
@@ -363,7 +363,7 @@ namespace AlleLix
         private void Recived()
         {
             bool tohoFlag = SettingComm_Form.Is_Toho(myInit.Protocol);
-            RcvFlag = myCommand.Check_RcvData(tohoFlag, myPannel.eachPanel, AlarmInfoTb, CnnectCnt, myFile);
+            RcvFlag = myCommand.Check_RcvData(tohoFlag, myPannel.eachPanel, AlarmInfoTb, ConnectCnt, myFile);
         }
 
         #region Send/Recv

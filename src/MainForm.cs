@@ -29,7 +29,7 @@ namespace AlleLix
                 myBtns[1, 0].Set_Ena(true);
                 // The record-start button only comes back if the one-second timer is running, that
                 // is, after a connection has been made.
-                if (myStat.Set_TimerRun())
+                if (myStat.Get_TimerRun())
                 {
                     myBtns[1, 1].Set_Ena(true);
                 }
@@ -548,7 +548,7 @@ namespace AlleLix
         /// While the debug form is open, receive failures go to it and not to the link state
         /// machine.
         /// </summary>
-        private void CommRcvfFial_Event(object sender, CommFailEventArgs e)
+        private void CommRcvFail_Event(object sender, CommFailEventArgs e)
         {
             if (myCommDebag == null || myCommDebag.IsDisposed)
             {
@@ -567,10 +567,10 @@ namespace AlleLix
         {
             if (myCommDebag == null || myCommDebag.IsDisposed)
             {
-                bool ver2 = SettingComm_Form.Is_Toho(myInit.Protocol);
+                bool tohoFlag = SettingComm_Form.Is_Toho(myInit.Protocol);
                 // Driven only sees complete frames; partial data is kept by the command object
                 // until a full reply is there.
-                if (myCommand.Is_RcvFull(ver2, e.msg))
+                if (myCommand.Is_RcvFull(tohoFlag, e.msg))
                 {
                     byte[] recv = myCommand.Get_RcvBuff();
                     int recvLen = myCommand.Get_RcvBuffLen();
@@ -584,7 +584,7 @@ namespace AlleLix
                 myCommDebag.Set_richText(e.msg);
                 int len = e.msg.Length;
                 byte[] bbuf = new byte[len];
-                Lib.String_to_ByeDim(len, e.msg, bbuf);
+                Lib.String_to_ByteDim(len, e.msg, bbuf);
                 myCommDebag.Disp_Recv(len, bbuf);
             }
         }

@@ -10,7 +10,7 @@ namespace AlleLix
     /// </summary>
     class SettingComm_Form : Form
     {
-        public static string[] Protcol = new string[] { "LORRIRIA-1000", "LORRIRIA-1100" };
+        public static string[] Protocol = new string[] { "LORRIRIA-1000", "LORRIRIA-1100" };
         public static string[] DataLen = new string[] { "7", "8" };                         // "7"=の場合はParityを強制的にNon,担っている判断する
         public static string[] Parity = new string[] { "non", "odd", "even" };              // through parity
         public static string[] StopBit = new string[] { "1", "2" };
@@ -20,7 +20,7 @@ namespace AlleLix
         /// Rates are padded to width 5, e.g. " 2400"; they are compared numerically through
         /// Lib.Get_Val, not as text.
         /// </summary>
-        public static string[] Boudrate = new string[] { string.Format("{0,5:d}", 2400),
+        public static string[] Baudrate = new string[] { string.Format("{0,5:d}", 2400),
                                                          string.Format("{0,5:d}", 4800),
                                                          string.Format("{0,5:d}", 9600),
                                                          string.Format("{0,5:d}", 19200)};
@@ -30,7 +30,7 @@ namespace AlleLix
         /// </summary>
         public static bool Is_Toho(string ss)
         {
-            return (ss.Equals(Protcol[1]));
+            return (ss.Equals(Protocol[1]));
         }
         //====================================================
         InitialFile myInit;
@@ -129,8 +129,8 @@ namespace AlleLix
             }
             // Protocol 
             xx++;
-            myComb[xx].Items.Add(Protcol[0]);
-            myComb[xx].Items.Add(Protcol[1]);
+            myComb[xx].Items.Add(Protocol[0]);
+            myComb[xx].Items.Add(Protocol[1]);
             //************
             myComb[xx].SelectedIndex = (Is_Toho(myInit.Protocol)) ? 1 : 0;
             //************
@@ -177,14 +177,14 @@ namespace AlleLix
                 // bps
                 xx++;
                 ii = 0;
-                for (int i = 0; i < Boudrate.Length; i++)
+                for (int i = 0; i < Baudrate.Length; i++)
                 {
-                    myComb[xx].Items.Add(Boudrate[i]);
+                    myComb[xx].Items.Add(Baudrate[i]);
                     // An unparsable saved rate gives 0, matches nothing, and the list falls back
                     // to its first entry, 2400.
-                    int myCelss = Lib.Get_Val(myInit.bps, 0);
-                    int a = Lib.Get_Val(Boudrate[i], 0);
-                    if (myCelss == a)
+                    int bps = Lib.Get_Val(myInit.bps, 0);
+                    int a = Lib.Get_Val(Baudrate[i], 0);
+                    if (bps == a)
                         ii = i;
                 }
                 myComb[xx].SelectedIndex = ii;
@@ -266,7 +266,7 @@ namespace AlleLix
                 {
                     Owner.Text = "ESMon for LORRIRIA [ COM? ]";
                 }
-                // Protcol
+                // Protocol
                 myInit.Protocol = myComb[1].SelectedItem.ToString();
                 if (myInit.Debag.Equals("true"))
                 {

@@ -67,7 +67,7 @@ namespace AlleLix
         {
             TimerRun = f;
         }
-        public bool Set_TimerRun()
+        public bool Get_TimerRun()
         {
             return (TimerRun);
         }

@@ -45,8 +45,8 @@ namespace AlleLix
             // Channel 0 is room 5 and channel 4 is room 1, as on the main panel.
             int room = 5 - ch;
             StartPosition = FormStartPosition.Manual;
-            Location = new Point(Lib.Get_Val(myInit.StepForm_Xops[ch], 400),
-                                 Lib.Get_Val(myInit.StepForm_Yops[ch], 50));
+            Location = new Point(Lib.Get_Val(myInit.StepForm_Xpos[ch], 400),
+                                 Lib.Get_Val(myInit.StepForm_Ypos[ch], 50));
             Size = new Size(340, 200);
             Text = room.ToString() + "室 2STEP";
             FormBorderStyle = FormBorderStyle.FixedSingle;
@@ -105,11 +105,11 @@ namespace AlleLix
             Show_Counter(Lib.Get_Val(myInit.Tm[Ch, 0], 0) * 60);
         }
 
-        public void UpDate_LoopCnt()
+        public void Update_LoopCnt()
         {
             LoopCnt = (int)numLoopCnt.Value;
         }
-        public int Get_loopCnt()
+        public int Get_LoopCnt()
         {
             return LoopCnt;
         }

@@ -34,7 +34,7 @@ namespace AlleLix
         /// One second of a 2STEP step. Pri "Time" is the only priority, so the step runs by the
         /// clock alone; returns the seconds left.
         /// </summary>
-        public int Cyclic_AsyncPrpgram(int ch, float pv, float sv)
+        public int Cyclic_AsyncProgram(int ch, float pv, float sv)
         {
             Counter--;
             return Counter;
@@ -52,7 +52,7 @@ namespace AlleLix
         /// <summary>
         /// One second of a fixed set value; returns the seconds counted since control began.
         /// </summary>
-        public int Cyclic_Nornal(float sv)
+        public int Cyclic_Normal(float sv)
         {
             Counter++;
             return Counter;

@@ -273,7 +273,7 @@ namespace AlleLix.Tests
                 Assert.Equal(9, sent.Length);
                 app.Deliver(app.Far.Toho(sent));
                 Assert.Equal("0x02", Priv.Get<TextBox[]>(d, "myRecvText")[0].Text);
-                Assert.Equal("ACK", Priv.Get<TextBox[]>(d, "myRecvAScii")[3].Text);
+                Assert.Equal("ACK", Priv.Get<TextBox[]>(d, "myRecvAscii")[3].Text);
                 Priv.Click(Priv.Get<Button[]>(d, "Btn")[0]);        // EOT
                 Assert.Equal(new byte[] { Command.EOT }, app.Line.Read());
             }

@@ -25,7 +25,7 @@ namespace AlleLix.Tests
         {
             File.Delete(App.Ini);
             Init = new InitialFile();
-            Init.Protocol = SettingComm_Form.Protcol[toho ? 1 : 0];
+            Init.Protocol = SettingComm_Form.Protocol[toho ? 1 : 0];
             Init.BCC = bcc;
             Cmd = new Command(Init);
             Pannel = new ControlPannel(Init);
@@ -218,7 +218,7 @@ namespace AlleLix.Tests
                 app.Tick();
                 Assert.Equal(check, app.Line.Read());
 
-                Priv.Call(app.Form, "CommRcvfFial_Event", app.SCI, new CommFailEventArgs("Fail_Recv"));
+                Priv.Call(app.Form, "CommRcvFail_Event", app.SCI, new CommFailEventArgs("Fail_Recv"));
                 Assert.Equal(MainForm.St.Noconnect, app.State);
             }
         }
@@ -369,7 +369,7 @@ namespace AlleLix.Tests
             a.Control = "true";
             a.CtrlMode = "Sync-2Step";
             a.Port = "/dev/ttyS20";
-            a.Protocol = SettingComm_Form.Protcol[0];
+            a.Protocol = SettingComm_Form.Protocol[0];
             a.BCC = "OFF";
             a.Addrs[3] = "12";
             a.Modes[4] = "PROGRAM";
