@@ -163,7 +163,7 @@ namespace AlleLix
         private void Make_Send_Toho()
         {
             int n = 0;
-            Sd[n++] = (byte)'\u0002';
+            Sd[n++] = Command.STX;
 
             // The address must have at least two characters and the ID at least three, or the char
             // index throws; only the value field is padded with '?'.
@@ -179,7 +179,7 @@ namespace AlleLix
             // R and L frames carry no value field, so ETX follows the ID directly.
             if (myText[1].Text.Equals("R") | myText[1].Text.Equals("L"))
             {
-                Sd[n++] = (byte)'\u0003';
+                Sd[n++] = Command.ETX;
                 if (myInit.BCC.Equals("ON"))
                 {
                     // The checksum is computed over the first n bytes already in Sd, so it must be
@@ -196,7 +196,7 @@ namespace AlleLix
                 Sd[n++] = Get_Val(myText[3].Text, 3);
                 Sd[n++] = Get_Val(myText[3].Text, 4);
 
-                Sd[n++] = (byte)'\u0003';
+                Sd[n++] = Command.ETX;
                 if (myInit.BCC.Equals("ON"))
                 {
                     Sd[n] = Command.Calc_BCC(n, Sd);
@@ -216,7 +216,7 @@ namespace AlleLix
         private void Make_Send_RKC()
         {
             int n = 0;
-            Sd[n++] = (byte)'\u0004';
+            Sd[n++] = Command.EOT;
             Sd[n++] = Get_AddrHi(myText[0].Text);
             Sd[n++] = Get_AddrLo(myText[0].Text);
 
@@ -224,10 +224,10 @@ namespace AlleLix
             {
                 Sd[n++] = Get_ID(myText[2].Text,0);
                 Sd[n++] = Get_ID(myText[2].Text, 1);
-                Sd[n++] = (byte)'\u0005';
+                Sd[n++] = Command.ENQ;
             }else
             {
-                Sd[n++] = (byte)'\u0002';
+                Sd[n++] = Command.STX;
 
                 Sd[n++] = Get_ID(myText[2].Text, 0);
                 Sd[n++] = Get_ID(myText[2].Text, 1);
@@ -238,7 +238,7 @@ namespace AlleLix
                 Sd[n++] = Get_Val(myText[3].Text, 4);
                 Sd[n++] = Get_Val(myText[3].Text, 5);
 
-                Sd[n++] = (byte)'\u0003';
+                Sd[n++] = Command.ETX;
 
                 if(myInit.BCC.Equals("ON"))
                 {
@@ -279,13 +279,13 @@ namespace AlleLix
 
         private byte Get_RWLB(string rw)
         {
-            if (rw.Equals("R")) return (byte)'\u0052';
-            if (rw.Equals("W")) return (byte)'\u0057';
-            if (rw.Equals("L")) return (byte)'\u004C';
-            if (rw.Equals("B")) return (byte)'\u0042';
+            if (rw.Equals("R")) return (byte)'R';
+            if (rw.Equals("W")) return (byte)'W';
+            if (rw.Equals("L")) return (byte)'L';
+            if (rw.Equals("B")) return (byte)'B';
             // Any text other than R, W, L or B becomes '?' instead of failing, so the frame is
             // still built.
-            return (byte)'\u003f';
+            return (byte)'?';
         }
 
         private byte Get_ID(string id, int n)
@@ -297,10 +297,10 @@ namespace AlleLix
         private byte Get_Val(string d, int n)
         {
             char[] Data;
-            if (d == null) return (byte)'\u003f';
+            if (d == null) return (byte)'?';
             // A value string shorter than the field is padded with '?' per missing position, e.g.
             // "25" for Toho gives "25???".
-            if(d.Length <= n) return (byte)'\u003f';
+            if(d.Length <= n) return (byte)'?';
 
             Data = d.ToCharArray();
             return (byte)Data[n];
@@ -330,11 +330,11 @@ namespace AlleLix
         private string Get_Ascii(byte b)
         {
             string s;
-            if (b == 0x02) s = "STX"; 
-            else if(b == 0x03) s = "ETX";
-            else if(b == 0x06) s = "ACK";
-            else if(b == 0x15) s = "NAK";
-            else if(b == 0x04) s = "EOT";
+            if (b == Command.STX) s = "STX"; 
+            else if(b == Command.ETX) s = "ETX";
+            else if(b == Command.ACK) s = "ACK";
+            else if(b == Command.NAK) s = "NAK";
+            else if(b == Command.EOT) s = "EOT";
             else
             {
                 // Bytes other than the five named control codes are shown as the single character
@@ -361,17 +361,17 @@ namespace AlleLix
                 mySCI.Send_EOT();
                 // Only the hex of the control byte is logged, matching the hex form BtnSend_Click
                 // writes.
-                richText.Text += 0x04.ToString("X2");
+                richText.Text += Command.EOT.ToString("X2");
             }
             else if(sender.Equals(Btn[1]))
             {
                 mySCI.Send_ACK();
-                richText.Text += 0x06.ToString("X2");
+                richText.Text += Command.ACK.ToString("X2");
             }
             else if(sender.Equals(Btn[2]))
             {
                 mySCI.Send_NAK();
-                richText.Text += 0x15.ToString("X2");
+                richText.Text += Command.NAK.ToString("X2");
             }
             else
             {

@@ -8,7 +8,8 @@ namespace AlleLix
 {
     /// <summary>
     /// Serial port that also builds request frames for the two protocols, reassembles replies and
-    /// keeps per-channel state. Every per-channel array holds exactly 5 entries, indexed 0 to 4.
+    /// keeps per-channel state. Every per-channel array holds MainForm.ChCnt (5) entries, indexed
+    /// 0 to 4.
     /// </summary>
     class Command : SerialPort
     {
@@ -73,7 +74,7 @@ namespace AlleLix
                 {
                     temp[idx++] = d[n];
                 }
-                else if (d[n] == 0x02)
+                else if (d[n] == STX)
                 {
                     temp[idx++] = (byte)'[';
                     temp[idx++] = (byte)'S';
@@ -81,7 +82,7 @@ namespace AlleLix
                     temp[idx++] = (byte)'X';
                     temp[idx++] = (byte)']';
                 }
-                else if (d[n] == 0x03)
+                else if (d[n] == ETX)
                 {
                     temp[idx++] = (byte)'[';
                     temp[idx++] = (byte)'E';
@@ -90,7 +91,7 @@ namespace AlleLix
                     temp[idx++] = (byte)']';
                     EOTflag = true;
                 }
-                else if (d[n] == 0x06)
+                else if (d[n] == ACK)
                 {
                     temp[idx++] = (byte)'[';
                     temp[idx++] = (byte)'A';
@@ -98,7 +99,7 @@ namespace AlleLix
                     temp[idx++] = (byte)'K';
                     temp[idx++] = (byte)']';
                 }
-                else if (d[n] == 0x15)
+                else if (d[n] == NAK)
                 {
                     temp[idx++] = (byte)'[';
                     temp[idx++] = (byte)'N';
@@ -106,7 +107,7 @@ namespace AlleLix
                     temp[idx++] = (byte)'K';
                     temp[idx++] = (byte)']';
                 }
-                else if (d[n] == 0x04)
+                else if (d[n] == EOT)
                 {
                     temp[idx++] = (byte)'[';
                     temp[idx++] = (byte)'E';
@@ -114,7 +115,7 @@ namespace AlleLix
                     temp[idx++] = (byte)'T';
                     temp[idx++] = (byte)']';
                 }
-                else if (d[n] == 0x05)
+                else if (d[n] == ENQ)
                 {
                     temp[idx++] = (byte)'[';
                     temp[idx++] = (byte)'E';
@@ -170,8 +171,8 @@ namespace AlleLix
         /// </summary>
         public static int Get_Channel(string[] addr, byte[] rd, int n)
         {
-            int a1 = (int)(rd[1] - '0');
-            int a0 = (int)(rd[2] - '0');
+            int a1 = rd[1] - '0';
+            int a0 = rd[2] - '0';
             int num = a1 * 10 + a0;
             string ss = num.ToString();
             int ch = Command.UnknownStat;
@@ -274,7 +275,7 @@ namespace AlleLix
         {
             this.myInit = myInit;
 
-            int n = 5;
+            int n = MainForm.ChCnt;
             rdDgt = new int[n];
             rdRun = new int[n];
             sdRun = new int[n];
@@ -292,7 +293,7 @@ namespace AlleLix
         // *** GET FUNCTIONS ****************************************
         public void Clear_Rcv()
         {
-            int n = 5;
+            int n = MainForm.ChCnt;
             for (int i = 0; i < n; i++)
             {
                 rdDgt[i] = Command.UnknownStat;
@@ -304,7 +305,7 @@ namespace AlleLix
 
         public void Clear_Snd()
         {
-            int n = 5;
+            int n = MainForm.ChCnt;
             for (int i = 0; i < n; i++)
             {
                 sdRun[i] = Command.UnknownStat;
@@ -318,7 +319,7 @@ namespace AlleLix
         public void Set_sdRun(int ch, int d) { sdRun[ch] = d; }
         public void Set_sdRun(int d)
         {
-            int n = 5;
+            int n = MainForm.ChCnt;
             for (int i = 0; i < n; i++)
             {
                 Set_sdRun(i, d);
@@ -353,7 +354,7 @@ namespace AlleLix
         public void Next_ChCmd(bool toho, bool ctrl)
         {
             // ---------------------------------------------------
-            int chMaxId = 5;
+            int chMaxId = MainForm.ChCnt;
             int cdMaxId;
             if (ctrl)
             {
@@ -387,12 +388,12 @@ namespace AlleLix
             if (toho)
             {
                 string ss = Command.CdTHO[cmd];
-                polling = ((ss[0] == 'L') || (ss[0] == 'R')) ? true : false;
+                polling = (ss[0] == 'L') || (ss[0] == 'R');
             }
             else
             {
                 string ss = Command.CdRKC[cmd];
-                polling = (ss[0] == 'R') ? true : false;
+                polling = ss[0] == 'R';
             }
             // ---------------------------------------------------
             return polling;
@@ -412,12 +413,12 @@ namespace AlleLix
                 string ss = Command.CdTHO[cmd];
                 if (ss.Equals("BPRM"))
                 {
-                    checked_res = (rdRun[ch] == sdRun[ch]) ? true : false;
+                    checked_res = rdRun[ch] == sdRun[ch];
                 }
                 else if (ss.Equals("WSV1"))
                 {
                     float diff = Math.Abs(rdSV[ch] - sdSV[ch]);
-                    checked_res = (diff < 0.05f) ? true : false;
+                    checked_res = diff < 0.05f;
                 }
                 else
                 {
@@ -429,12 +430,12 @@ namespace AlleLix
                 string ss = Command.CdRKC[cmd];
                 if (ss.Equals("WSR"))
                 {
-                    checked_res = (rdRun[ch] == sdRun[ch]) ? true : false;
+                    checked_res = rdRun[ch] == sdRun[ch];
                 }
                 else if (ss.Equals("WS1"))
                 {
                     float diff = Math.Abs(rdSV[ch] - sdSV[ch]);
-                    checked_res = (diff < 0.05f) ? true : false;
+                    checked_res = diff < 0.05f;
                 }
                 else
                 {
@@ -449,13 +450,13 @@ namespace AlleLix
         /// </summary>
         public bool Verify_CmdRun()
         {
-            int n = 5;
+            int n = MainForm.ChCnt;
             int cnt = 0;
             for (int ch = 0; ch < n; ch++)
             {
                 if (rdRun[ch] == sdRun[ch]) cnt++;
             }
-            return (cnt >= n) ? true : false;
+            return cnt >= n;
         }
 
         /// <summary>
@@ -465,14 +466,14 @@ namespace AlleLix
         public bool Get_Run(bool toho)
         {
             // ---------------------------------------------------
-            int n = 5;
+            int n = MainForm.ChCnt;
             int cnt = 0;
             int val = (toho) ? 1 : 0;
             for (int ch = 0; ch < n; ch++)
             {
                 if (rdRun[ch] == val) cnt++;
             }
-            return (cnt > 0) ? true : false;
+            return cnt > 0;
         }
 
         // *** MAKE REQUEST *****************************************
@@ -734,7 +735,7 @@ namespace AlleLix
         private bool Is_RcvFull_TOHO(string msg)
         {
             // ---------------------------------------------------
-            bool chkBCC = (myInit.BCC.Equals("ON")) ? true : false;
+            bool chkBCC = myInit.BCC.Equals("ON");
             // ---------------------------------------------------
             int rcvMax = RcvBuff.Length;
             // Once the buffer is full, the buffer stays in the full state until Clr_RcvBuff is
@@ -832,7 +833,7 @@ namespace AlleLix
         public bool Is_RcvFull_RKC(string msg)
         {
             // ---------------------------------------------------
-            bool chkBCC = (myInit.BCC.Equals("ON")) ? true : false;
+            bool chkBCC = myInit.BCC.Equals("ON");
             // ---------------------------------------------------
             int rcvMax = RcvBuff.Length;
             if (rcvMax <= RcvBuffLen)
@@ -1070,9 +1071,8 @@ namespace AlleLix
                 }
                 tb[ch].Text = ss + st;
 
-                int id = 0;
-                // The counter panel is updated only in the first control mode.
-                if (myInit.CtrlMode.Equals(InitialFile.CtrlModeName[id]))
+                // The counter panel is updated only in Monitor mode.
+                if (myInit.CtrlMode.Equals(InitialFile.CtrlModeName[(int)InitialFile.CtrlModeNum.Monitor]))
                 {
                     pnl[ch].Set_Counter(st);
                 }
@@ -1123,7 +1123,7 @@ namespace AlleLix
                     {
                         // For example, 1234 at 1 digit gives 1234 * 0.1 = 123.4.
                         float ff = 1.0f / gain;
-                        float v = (float)val * ff;
+                        float v = val * ff;
                         string s = v.ToString("F1");
                         pnl[ch].Set_PV(s);
                         rdPV[ch] = v;
@@ -1143,10 +1143,9 @@ namespace AlleLix
                                    TextBox    [] tb, 
                                    FileManager   myFile)
         {
-            int cmdId = 0;
-            // In the first control mode the SV panel shows each reading. In the other modes the
-            // panel is only blanked while the scale is unknown.
-            bool stepRun = (myInit.CtrlMode.Equals(InitialFile.CtrlModeName[cmdId])) ? false : true;
+            // In Monitor mode the SV panel shows each reading. In the other modes the panel is
+            // only blanked while the scale is unknown.
+            bool stepRun = !myInit.CtrlMode.Equals(InitialFile.CtrlModeName[(int)InitialFile.CtrlModeNum.Monitor]);
             // ---------------------------------------------------
             int degit = rdDgt[ch];
             int gain = Command.Get_Degit(degit);
@@ -1161,7 +1160,7 @@ namespace AlleLix
             else
             {
                 float ff = 1.0f / gain;
-                float v = (float)val * ff;
+                float v = val * ff;
                 if (!stepRun)
                 {
                     string sss = v.ToString("F1");
@@ -1289,8 +1288,7 @@ namespace AlleLix
                 // ------------------------------- Save to file
                 myFile.Add_His(Color.Black, s + t);
                 // ------------------------------- 
-                int id = 0;
-                if (myInit.CtrlMode.Equals(InitialFile.CtrlModeName[id]))
+                if (myInit.CtrlMode.Equals(InitialFile.CtrlModeName[(int)InitialFile.CtrlModeNum.Monitor]))
                 {
                     pnl[ch].Set_Counter(t);
                 }
@@ -1344,9 +1342,8 @@ namespace AlleLix
                                   FileManager   myFile  )
         {
             float v = Lib.Get_Val(ssRd.Substring(3, 6), Command.UnKnownVal);
-            int cmdId = 0;
-            // Only the first control mode shows the read set value on the panel.
-            if (myInit.CtrlMode.Equals(InitialFile.CtrlModeName[cmdId]))
+            // Only Monitor mode shows the read set value on the panel.
+            if (myInit.CtrlMode.Equals(InitialFile.CtrlModeName[(int)InitialFile.CtrlModeNum.Monitor]))
             {
                 if (v <= Command.UnKnownVal)
                 {

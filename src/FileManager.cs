@@ -203,16 +203,16 @@ namespace AlleLix
 
       try
       {
-        if(System.IO.File.Exists("ESMon_His.TXT") )
+        if(System.IO.File.Exists(ShowHistory_Form.HisFileName) )
         {
-          HisWriter = new StreamWriter("ESMon_His.TXT", true, enc);
+          HisWriter = new StreamWriter(ShowHistory_Form.HisFileName, true, enc);
         }
         else
         {
-          HisWriter = System.IO.File.CreateText("ESMon_His.TXT");
+          HisWriter = System.IO.File.CreateText(ShowHistory_Form.HisFileName);
           HisWriter.Close();
 
-          HisWriter = new StreamWriter("ESMon_His.TXT", true, enc);
+          HisWriter = new StreamWriter(ShowHistory_Form.HisFileName, true, enc);
         }
         HisFileOpen = true;
       }

@@ -41,22 +41,22 @@ namespace AlleLix
 		private NumericUpDown YminUpDown = new NumericUpDown();
 		private ComboBox XscalComb = new ComboBox();
 
-		private String[] TimeScl = { string.Format("{0,4:d}", (int)1),
-									 string.Format("{0,4:d}", (int)2),
-									 string.Format("{0,4:d}", (int)3),
-									 string.Format("{0,4:d}", (int)4),
-									 string.Format("{0,4:d}", (int)5),
-									 string.Format("{0,4:d}", (int)10),
-									 string.Format("{0,4:d}", (int)20),
-									 string.Format("{0,4:d}", (int)30),
-									 string.Format("{0,4:d}", (int)60),
-									 string.Format("{0,4:d}", (int)90),
-									 string.Format("{0,4:d}", (int)120),
-									 string.Format("{0,4:d}", (int)150),
-									 string.Format("{0,4:d}", (int)180),
-									 string.Format("{0,4:d}", (int)240),
-									 string.Format("{0,4:d}", (int)300),
-									 string.Format("{0,4:d}", (int)360) };
+		private String[] TimeScl = { string.Format("{0,4:d}", 1),
+									 string.Format("{0,4:d}", 2),
+									 string.Format("{0,4:d}", 3),
+									 string.Format("{0,4:d}", 4),
+									 string.Format("{0,4:d}", 5),
+									 string.Format("{0,4:d}", 10),
+									 string.Format("{0,4:d}", 20),
+									 string.Format("{0,4:d}", 30),
+									 string.Format("{0,4:d}", 60),
+									 string.Format("{0,4:d}", 90),
+									 string.Format("{0,4:d}", 120),
+									 string.Format("{0,4:d}", 150),
+									 string.Format("{0,4:d}", 180),
+									 string.Format("{0,4:d}", 240),
+									 string.Format("{0,4:d}", 300),
+									 string.Format("{0,4:d}", 360) };
 
 		// Object Definition ======================================
 		public class WrapPanel : Panel
@@ -122,7 +122,7 @@ namespace AlleLix
 			// Ymax is clamped to 10..100 to match the up-down range. Assigning a Value outside
 			// Minimum..Maximum would throw.
 			int vt = Lib.Get_MinMaxVal(Lib.Get_Val(myInit.Ymax, 100), 10, 100);
-			YmaxUpDown.Value = Lib.Get_Val(vt.ToString(), vt);
+			YmaxUpDown.Value = vt;
 			YmaxUpDown.ValueChanged += new EventHandler(NumUpDown_ValueChanged);
 			YmaxUpDown.Paint += new PaintEventHandler(Update_YmaxComb);
 			myPanel.Controls.Add(YmaxUpDown);
@@ -155,7 +155,7 @@ namespace AlleLix
 				// Selects the entry that matches the saved TimeDiv. If nothing matches, the first
 				// entry (1 min) stays selected.
 				vx = Lib.Get_Val(myInit.TimeDiv, 10);
-				int v = Lib.Get_Val(TimeScl[i].ToString(), 10);
+				int v = Lib.Get_Val(TimeScl[i], 10);
 				if (vx == v) { vSel = i; }
 			}
 			XscalComb.SelectedIndex = vSel;
@@ -555,11 +555,10 @@ namespace AlleLix
 				int y = (int)(j * dy);
 				g.DrawLine(p, 2, 2 + y, 2 + Xlen, 2 + y);
 			}
-			int chMax = 5;
 			// Nothing is plotted until there are more than 3 samples.
 			if (myLogg.Get_Cnt() > 3)
 			{
-				for (int ch = 0; ch < chMax; ch++)
+				for (int ch = 0; ch < MainForm.ChCnt; ch++)
 				{
 					Draw_Line(ch, g);
 				}

@@ -215,9 +215,9 @@ namespace AlleLix
 			VrtCommForm_Xpos = "600";
 			VrtCommForm_Ypos = "400";
 
-			TimeDiv = (10).ToString();
-			Ymax = (100).ToString();
-			Ymin = (0).ToString();
+			TimeDiv = "10";
+			Ymax = "100";
+			Ymin = "0";
 
 			HistoryForm_WW = "400";
 			HistoryForm_HH = "400";
@@ -252,7 +252,7 @@ namespace AlleLix
 			Port = "COM1";
 			// Depends on SettingComm_Form.Protocol having at least two entries.
 			Protocol = SettingComm_Form.Protocol[1];
-			SamplingPeriod = (200).ToString();	// サンプリング周期(ms)
+			SamplingPeriod = "200";	// サンプリング周期(ms)
 			DataLength = "8";
 			Parity = "non";
 			StopBit = "1";

@@ -225,7 +225,7 @@ namespace AlleLix
         }
         public ER Send_EOT()
         {
-            byte[] sd = new byte[] { 4 };
+            byte[] sd = new byte[] { Command.EOT };
             try
             {
                 myLab[0, 1].Lab.Text = "EOT";
@@ -241,7 +241,7 @@ namespace AlleLix
         }
         public ER Send_NAK()
         {
-            byte[] sd = new byte[] { 0x15 };
+            byte[] sd = new byte[] { Command.NAK };
             try
             {
                 myLab[0, 1].Lab.Text = "NAK";
@@ -257,7 +257,7 @@ namespace AlleLix
         }
         public ER Send_ACK()
         {
-            byte[] sd = new byte[] { 0x06 };
+            byte[] sd = new byte[] { Command.ACK };
             try
             {
                 myLab[0, 1].Lab.Text = "ACK";

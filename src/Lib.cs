@@ -39,7 +39,7 @@ namespace AlleLix {
         public LabelWrap(Label myLab, int x, int y, int w, int h, string ss, Font font)
         {
             Lab = myLab;
-            Lab.Font = font; ;
+            Lab.Font = font;
             Lab.Location = new Point(x, y);
             Lab.Size = new System.Drawing.Size(w, h);
             Lab.Text = ss;

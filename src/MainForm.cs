@@ -465,9 +465,7 @@ namespace AlleLix
             }
             else
             {
-                // The log file is opened for five channels, the same count as ChCnt.
-                int ch_cnt = 5;
-                if (myFile.Open_LogFile(ch_cnt, myInit))
+                if (myFile.Open_LogFile(ChCnt, myInit))
                 {
                     myStat.Set_REC(true);
                     myStat.Set_RecFile(myInit.RecFile);
