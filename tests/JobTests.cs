@@ -8,14 +8,14 @@ using Xunit;
 
 namespace AlleLix.Tests
 {
-    /// <summary>One test a job of JOBS.md, through MainForm as the user drives it.</summary>
+    /// <summary>One test a job, through MainForm as the user drives it.</summary>
     public class JobTests
     {
         static readonly string[] Control = { "[MainForm]", "Control=true" };
         static string[] With(params string[] more) { return Control.Concat(more).ToArray(); }
 
         [Fact]
-        public void Job01_Start_blocks_sleep_and_shows_five_panels_six_buttons_and_the_graph()
+        public void Start_blocks_sleep_and_shows_five_panels_six_buttons_and_the_graph()
         {
             Win32ApiExecutionState.PreventSleep();
             using (App app = new App())
@@ -33,7 +33,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job02_Comm_settings_store_port_protocol_and_debug_values_and_give_the_buttons_back()
+        public void Comm_settings_store_port_protocol_and_debug_values_and_give_the_buttons_back()
         {
             string link = "/dev/ttyS77";     // SerialPort.GetPortNames lists /dev/ttyS*
             using (App app = new App("[MainForm]", "Debag=true"))
@@ -68,7 +68,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job03_Connect_polls_five_controllers_and_disconnect_closes_the_port()
+        public void Connect_polls_five_controllers_and_disconnect_closes_the_port()
         {
             using (App app = new App())
             {
@@ -98,7 +98,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job04_Five_silent_cycles_time_out_and_the_link_recovers_from_channel_0()
+        public void Five_silent_cycles_time_out_and_the_link_recovers_from_channel_0()
         {
             using (App app = new App())
             {
@@ -126,7 +126,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job05_Each_second_the_counter_advances_PV_is_logged_and_drawn()
+        public void Each_second_the_counter_advances_PV_is_logged_and_drawn()
         {
             using (App app = new App())
             {
@@ -143,7 +143,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job06_Graph_window_scales_jumps_scrolls_and_clears_after_asking()
+        public void Graph_window_scales_jumps_scrolls_and_clears_after_asking()
         {
             using (App app = new App())
             {
@@ -183,7 +183,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job07_Record_settings_store_interval_file_and_option()
+        public void Record_settings_store_interval_file_and_option()
         {
             using (App app = new App())
             {
@@ -205,10 +205,10 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job08_Recording_writes_a_header_and_a_row_a_second_and_copies_the_log()
+        public void Recording_writes_a_header_and_a_row_a_second_and_copies_the_log()
         {
-            string rec = Path.GetFullPath("job08.csv");
-            foreach (string f in Directory.GetFiles(".", "job08*")) File.Delete(f);
+            string rec = Path.GetFullPath("recording.csv");
+            foreach (string f in Directory.GetFiles(".", "recording*")) File.Delete(f);
             using (App app = new App())
             {
                 app.Connect();
@@ -222,7 +222,7 @@ namespace AlleLix.Tests
                 app.Second();
                 app.Second();
                 Priv.Click(app.Btn(1, 0));                      // 記録複製
-                Assert.Single(Directory.GetFiles(".", "job08_*.csv"));
+                Assert.Single(Directory.GetFiles(".", "recording_*.csv"));
                 Priv.Click(app.Btn(1, 1));                      // 記録停止
                 Assert.Equal("記録設定", app.Btn(1, 0).Text);
             }
@@ -233,7 +233,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job09_Information_shows_version_history_and_says_when_a_document_is_missing()
+        public void Information_shows_version_history_and_says_when_a_document_is_missing()
         {
             using (App app = new App())
             {
@@ -256,7 +256,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job10_Comm_debug_builds_and_sends_a_frame_and_shows_the_reply()
+        public void Comm_debug_builds_and_sends_a_frame_and_shows_the_reply()
         {
             using (App app = new App())
             {
@@ -280,7 +280,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job11_Exit_asks_while_connected_and_saves_all_settings()
+        public void Exit_asks_while_connected_and_saves_all_settings()
         {
             using (App app = new App(With("CtrlMode=Async-Ctrl")))
             {
@@ -304,7 +304,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job12_Control_mode_selector_shows_the_sync_table_or_enables_2STEP_and_SET()
+        public void Control_mode_selector_shows_the_sync_table_or_enables_2STEP_and_SET()
         {
             using (App app = new App(Control))
             {
@@ -323,7 +323,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job13_Run_and_Stop_are_sent_until_read_back_and_the_button_follows()
+        public void Run_and_Stop_are_sent_until_read_back_and_the_button_follows()
         {
             using (App app = new App(With("CtrlMode=Async-Ctrl", "SVn_1=31.0")))
             {
@@ -344,7 +344,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job14_Async_SET_takes_a_typed_SV_stores_and_sends_it()
+        public void Async_SET_takes_a_typed_SV_stores_and_sends_it()
         {
             using (App app = new App(With("CtrlMode=Async-Ctrl")))
             {
@@ -370,7 +370,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job15_Async_2STEP_counts_down_step_1_then_2_and_ends_at_the_loop_count()
+        public void Async_2STEP_counts_down_step_1_then_2_and_ends_at_the_loop_count()
         {
             using (App app = new App(With("CtrlMode=Async-Ctrl", "Mode1=PROGRAM",
                                           "[StepForm1]", "LoopCnt1=1", "SVs1=30.0", "Tm1=1", "SVs2=40.0", "Tm2=1")))
@@ -394,7 +394,7 @@ namespace AlleLix.Tests
         }
 
         [Fact]
-        public void Job16_Sync_2Step_updates_the_step_1_SVs_and_all_chambers_step_together()
+        public void Sync_2Step_updates_the_step_1_SVs_and_all_chambers_step_together()
         {
             using (App app = new App(With("CtrlMode=Sync-2Step",
                                           "[SyncStepForm]", "HHsync=0", "MMsync=1", "CycHHsync=0", "CycMMsync=2", "LoopCntSync=1")))

@@ -278,9 +278,14 @@ namespace AlleLix.Tests
             Priv.Click(Btn(0, 1));
         }
 
-        /// <summary>Every window goes, so no form of this test is left to the next.</summary>
+        /// <summary>Every window and timer goes, so no form of this test is left to the next.</summary>
         public void Dispose()
         {
+            // A closed main form ends the program, so it stops no timer of its own; here the next
+            // test's message boxes would tick them.
+            Priv.Get<System.Windows.Forms.Timer>(Form, "CmdCycTimer").Stop();
+            Clock.myTimer.Stop();
+            foreach (EachPannel p in Pannel.eachPanel) { p.StepTimer.Stop(); p.SetTimer.Stop(); }
             // The history file stays open until the program exits; the next test opens it again.
             FileManager file = Priv.Get<FileManager>(Form, "myFile");
             if (Priv.Get<bool>(file, "HisFileOpen")) file.Close_HisFile();
