@@ -112,7 +112,6 @@ namespace AlleLix
 			this.Controls.Add(myPanel);
 			//============================================
 			// Y Max Comb Box
-			int vSel = 0;
 			Set_YmaxComb();
 			YmaxUpDown.Font = new Font("Arial", 9);
 			YmaxUpDown.Size = new Size(60, 20);
@@ -127,8 +126,6 @@ namespace AlleLix
 			YmaxUpDown.Paint += new PaintEventHandler(Update_YmaxComb);
 			myPanel.Controls.Add(YmaxUpDown);
 			// Y Min Comb Box
-			vSel = 0;
-			vt = 0;
 			Set_YminComb();
 			YminUpDown.Font = new Font("Arial", 9);
 			YminUpDown.Size = new Size(60, 20);
@@ -147,7 +144,7 @@ namespace AlleLix
 			XscalComb.Size = new Size(55, 30);
 			XscalComb.SelectedIndexChanged += new EventHandler(ComboBox_SelectedIndexChanged);
 			myPanel.Controls.Add(XscalComb);
-			vSel = 0;
+			int vSel = 0;
 			int vx;
 			for (int i = 0; i < TimeScl.Length; i++)
 			{
