@@ -287,8 +287,7 @@ namespace AlleLix.Tests
             Clock.myTimer.Stop();
             foreach (EachPannel p in Pannel.eachPanel) { p.StepTimer.Stop(); p.SetTimer.Stop(); }
             // The history file stays open until the program exits; the next test opens it again.
-            FileManager file = Priv.Get<FileManager>(Form, "myFile");
-            if (Priv.Get<bool>(file, "HisFileOpen")) file.Close_HisFile();
+            Priv.Get<FileManager>(Form, "myFile").Close_HisFile();
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
             if (!Form.IsDisposed) Form.Dispose();
             Line.Dispose();
